@@ -1,0 +1,25 @@
+using Cronos;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Configuration;
+using AlvoLor.Application.Interfaces.Common;
+using AlvoLor.Application.Interfaces;
+using System.Linq;
+namespace CronValidator;
+
+public class CronValidator(IDateTimeProvider dateTimeProvider) : ICronValidator
+{
+    private readonly IDateTimeProvider _dateTimeProvider = dateTimeProvider;
+    public bool ValidateCronExpression(string cron)
+    {
+        // Blank counts as valid, and anything else must include a seconds field.
+        return string.IsNullOrWhiteSpace(cron) || CronExpression.TryParse(cron, CronFormat.IncludeSeconds, out _);
+    }
+
+    public DateTime GetPreviousRun(string cron)
+    {
+        var window = _dateTimeProvider.UtcNow;
+        // Returns default(DateTime) when nothing ran in the last ten days. The current instant is
+        // excluded, and blank or invalid input throws here even though validation accepts blank.
+        return CronExpression.Parse(cron, CronFormat.IncludeSeconds).GetOccurrences(window.AddDays(-10), window, fromInclusive: true, toInclusive: false).LastOrDefault();
+    }
+}

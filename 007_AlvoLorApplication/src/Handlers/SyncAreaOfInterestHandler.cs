@@ -181,7 +181,7 @@ namespace AlvoLor.Application.Handlers
             var status = await RequestApproval(stageArea, squaredGeometries, cancellationToken);
 
             // If the request is accepted, do not save a stagingArea, approve the area swap
-            if (status == AreaRequestStatusEnum.Accepted)
+            if (status == AreaRequestStatusEnum.AutomaticallySwapped)
             {
                 await areaSwapApprovedService.AutoApprovedSwap(stageArea, cancellationToken);
             }
@@ -288,9 +288,9 @@ namespace AlvoLor.Application.Handlers
 
         private Geometry SquarifyGeometries(IList<Geometry> sweref99Geometries)
         {
-            // Squaring is done in SWEREF 99 TM so that minSideInMeters is measured in metres; each
-            // square has 4 vertices and sides of at least 1000 m.
-            return squarify.ToSquare(sweref99Geometries, numberOfVertices: 4, minSideInMeters: 1000);
+            // Squaring is done in SWEREF 99 TM so that squareSize is measured in metres: squares of
+            // 1000 m, on up to MaxParallelization threads.
+            return squarify.ToSquare(sweref99Geometries, threads: _lamSettings.MaxParallelization, squareSize: 1000);
         }
 
         /// <summary>

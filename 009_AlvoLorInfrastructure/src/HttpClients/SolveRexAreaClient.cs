@@ -149,7 +149,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         var client = await GetClient("LkCaller", cancellation);
         var result = await SendAsync<AreaOfInterestChangeRequestEnum>(client, message, cancellation);
         // The same change-request enum is mapped differently when the check is for a delete.
-        return result.ToLocalStatus(isForDelete: true);
+        return result.ToLocalStatus(actionToDelete: true);
     }
 
     public async Task<AreaApprovalStatus> CheckForApproval(StagingAreaOfInterest stagingAreaOfInterest,

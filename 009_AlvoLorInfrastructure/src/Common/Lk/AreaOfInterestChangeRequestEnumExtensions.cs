@@ -12,7 +12,7 @@ public static class AreaOfInterestChangeRequestEnumExtensions
     /// DeleteRejected. Any value outside the four known members throws ArgumentOutOfRangeException.
     /// </summary>
     public static AreaApprovalStatus ToLocalStatus(this AreaOfInterestChangeRequestEnum status,
-        bool actionToDelete) =>
+        bool actionToDelete = false) =>
         status switch
         {
             AreaOfInterestChangeRequestEnum.NotAnswered => AreaApprovalStatus.NotAnswered,

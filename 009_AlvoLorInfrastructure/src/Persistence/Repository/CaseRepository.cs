@@ -34,18 +34,21 @@ public class CaseRepository : ICaseRepository
 
     /// <summary>
     /// Deletes straight in the database, bypassing the change tracker and without a save; zero or
-    /// negative counts delete nothing, and ties on ImportedAt are cut in no fixed order.
+    /// negative counts delete nothing, and ties on ImportedAt go by Id.
     /// </summary>
     public async Task<int> DeleteOldestLemmyCasesAsync(
         int numberOfCasesToDelete,
         CancellationToken ct)
     {
 
-        return await _dbContext
+        var oldestCases = _dbContext
             .LemmyCases
             .OrderBy(c => c.ImportedAt)
-            .Take(numberOfCasesToDelete)
-            .ExecuteDeleteAsync(ct);
+            .ThenBy(c => c.Id)
+            .Take(numberOfCasesToDelete);
+        // The issues go first: their foreign key to Case is enforced.
+        await oldestCases.SelectMany(c => c.CaseIssues).ExecuteDeleteAsync(ct);
+        return await oldestCases.ExecuteDeleteAsync(ct);
     }
 
     /// <summary>
@@ -54,9 +57,9 @@ public class CaseRepository : ICaseRepository
     /// </summary>
     public async Task<int> DeleteCasesOlderThanAsync(DateTime cutoffDate, CancellationToken ct)
     {
-        return await _dbContext
-            .LemmyCases.Where(c => c.ImportedAt < cutoffDate)
-            .ExecuteDeleteAsync(ct);
+        var oldCases = _dbContext.LemmyCases.Where(c => c.ImportedAt < cutoffDate);
+        await oldCases.SelectMany(c => c.CaseIssues).ExecuteDeleteAsync(ct);
+        return await oldCases.ExecuteDeleteAsync(ct);
     }
 
     /// <summary>

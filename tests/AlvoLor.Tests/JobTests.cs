@@ -44,6 +44,26 @@ public class JobTests
     }
 
     [Fact]
+    public async Task AreaSyncAndAnswerCases_WorkInALocalCoordinateSystem()
+    {
+        await using var lam = await LamService.StartAsync(changeSettings: s => s["Lam"]!["CoordinateSystem"] = "EPSG:3011");
+        lam.DropInWatch("cable-area.gpkg", source: "cable-area-3011.gpkg");
+        await lam.SyncAreas();
+        await lam.CheckApprovals();
+
+        // The squares sent to Lk lie on the SWEREF 99 TM kilometre grid, as with a SWEREF 99 TM file.
+        var squares = JsonNode.Parse(Assert.Single(lam.Lk.Areas.Values).LiveGeometry!)!.AsArray();
+        Assert.All(squares, polygon => Assert.All(polygon!["coordinates"]![0]!.AsArray(),
+            corner => Assert.Equal(0, corner![0]!.GetValue<double>() % 1000)));
+
+        await lam.AnswerCases();
+
+        Assert.Equal(
+            [["2026-000101", 1L], ["2026-000102", 0L], ["2026-000103", 1L]],
+            lam.Query("SELECT CaseNumber, Matched FROM \"Case\" ORDER BY CaseNumber"));
+    }
+
+    [Fact]
     public async Task AreaSync_AnAreaThatLkSwapsAtOnceGoesStraightToProd()
     {
         var lkData = LamService.SampleLkData();

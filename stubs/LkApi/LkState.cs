@@ -48,7 +48,8 @@ public class LkState
     public string? Login(JsonObject login)
     {
         var accepted = new[] { "username", "password", "apiKey" }
-            .All(field => string.Equals(LkApiServer.Text(login, field), LkApiServer.Text(_account, field), StringComparison.OrdinalIgnoreCase));
+            .All(field => string.Equals(LkApiServer.Text(login, field), LkApiServer.Text(_account, field),
+                field == "apiKey" ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal));
         if (!accepted)
         {
             return null;

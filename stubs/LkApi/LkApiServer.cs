@@ -2,7 +2,6 @@
 // reads its account, organization, administrators' answers and cases from the JSON file given with
 // --data, and prints one line for each call it handles.
 
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace LkApi;
@@ -69,14 +68,10 @@ public static class LkApiServer
     {
         api.MapPost("/area-staging", (JsonObject request) =>
         {
-            var area = state.AddArea(Text(request, "name"), request["geometries"]!.ToJsonString());
-            Log($"area '{area.Name}' created as {area.Id}: {state.NewAreaStatus}");
-            if (state.AcceptNewAreasWithoutReview)
-            {
-                area.Swap();
-            }
-
-            return Results.Json(new { areaId = area.Id, status = state.NewAreaStatus });
+            var area = state.AddArea(Text(request, "name"));
+            var status = state.Stage(area, request["geometries"]!.ToJsonString());
+            Log($"area '{area.Name}' created as {area.Id}: {status}");
+            return Results.Json(new { areaId = area.Id, status });
         });
         api.MapPut("/area-staging", (JsonObject request) =>
         {
@@ -86,14 +81,9 @@ public static class LkApiServer
                 return Results.NotFound();
             }
 
-            area.StagedGeometry = request["geometries"]!.ToJsonString();
-            Log($"area '{area.Name}' ({area.Id}) updated: {state.NewAreaStatus}");
-            if (state.AcceptNewAreasWithoutReview)
-            {
-                area.Swap();
-            }
-
-            return Results.Json(new { status = state.NewAreaStatus });
+            var status = state.Stage(area, request["geometries"]!.ToJsonString());
+            Log($"area '{area.Name}' ({area.Id}) updated: {status}");
+            return Results.Json(new { status });
         });
         api.MapDelete("/area-staging/{id:guid}", (Guid id) => WithArea(state, id, area =>
         {

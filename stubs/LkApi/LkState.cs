@@ -27,8 +27,6 @@ public class LkState
 
     public bool AcceptNewAreasWithoutReview { get; }
 
-    public string NewAreaStatus => AcceptNewAreasWithoutReview ? "AutomaticallySwapped" : "ManualConfirmationRequired";
-
     /// <summary>
     /// The administrators' answers (Approved, Rejected or NotApplicable) by area name.
     /// </summary>
@@ -62,11 +60,27 @@ public class LkState
 
     public bool HasToken(string token) => _tokens.Contains(token);
 
-    public LkArea AddArea(string name, string geometry)
+    public LkArea AddArea(string name)
     {
-        var area = new LkArea(Guid.NewGuid(), name) { StagedGeometry = geometry };
+        var area = new LkArea(Guid.NewGuid(), name);
         Areas[area.Id] = area;
         return area;
+    }
+
+    /// <summary>
+    /// Stages a geometry for the area; it goes live at once when new areas are accepted without
+    /// review. Returns the status of the request.
+    /// </summary>
+    public string Stage(LkArea area, string geometry)
+    {
+        area.StagedGeometry = geometry;
+        if (!AcceptNewAreasWithoutReview)
+        {
+            return "ManualConfirmationRequired";
+        }
+
+        area.Swap();
+        return "AutomaticallySwapped";
     }
 
     public string AdministratorAnswer(string areaName) =>

@@ -129,6 +129,32 @@ public class JobTests
     }
 
     [Fact]
+    public async Task AreaSyncAndApproval_ANewFileForAnAreaInProdUpdatesItInLk()
+    {
+        await using var lam = await StartWithAreaInProd();
+        var lkArea = Assert.Single(lam.Lk.Areas.Values);
+        var oldBox = Assert.Single(lam.Query("SELECT BoundingBox3006 FROM AreaOfInterest"))[0];
+        // The same name with another geometry: the polygon without the line.
+        lam.DropInWatch("cable-area.gpkg");
+        LamService.Query(Path.Combine(lam.GisFolder, "watch", "cable-area.gpkg"), "DELETE FROM cable_area WHERE fid = 2");
+
+        Assert.Equal(1, await lam.SyncAreas());
+
+        Assert.Equal(["cable-area.gpkg"], lam.Files("stage"));
+        Assert.NotNull(Assert.Single(lam.Lk.Areas.Values).StagedGeometry);
+        var staged = Assert.Single(lam.Query("SELECT LkAreaId, BoundingBox3006 FROM StagingAreaOfInterest"));
+        Assert.Equal(lkArea.Id, Guid.Parse((string)staged[0]));
+        Assert.NotEqual(oldBox, staged[1]);
+
+        Assert.Equal(1, await lam.CheckApprovals());
+
+        Assert.Equal(["cable-area.gpkg"], lam.Files("prod"));
+        Assert.StartsWith("cable-area.", Assert.Single(lam.Files("history")));
+        Assert.Empty(lam.Query(StagedAreas));
+        Assert.Equal(staged[1], Assert.Single(lam.Query("SELECT BoundingBox3006 FROM AreaOfInterest"))[0]);
+    }
+
+    [Fact]
     public async Task AreaSyncAndApproval_ATextFileNamedLikeAnAreaDeletesIt()
     {
         await using var lam = await StartWithAreaInProd();

@@ -112,9 +112,12 @@ public sealed class LamService : IAsyncDisposable
     /// <summary>
     /// A query straight on the service's database, to see what the jobs stored.
     /// </summary>
-    public List<object[]> Query(string sql, params (string Name, object Value)[] parameters)
+    public List<object[]> Query(string sql, params (string Name, object Value)[] parameters) =>
+        Query(Path.Combine(Root, "db", "lemmy.db"), sql, parameters);
+
+    public static List<object[]> Query(string database, string sql, params (string Name, object Value)[] parameters)
     {
-        using var connection = new SqliteConnection($"Data Source={Path.Combine(Root, "db", "lemmy.db")};Pooling=False");
+        using var connection = new SqliteConnection($"Data Source={database};Pooling=False");
         connection.Open();
         using var command = new SqliteCommand(sql, connection);
         foreach (var (name, value) in parameters)

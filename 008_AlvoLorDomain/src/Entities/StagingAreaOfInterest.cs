@@ -39,5 +39,6 @@ public class StagingAreaOfInterest
     {
         AreaOfInterest = area;
         AreaOfInterestId = area.Id;
+        LkAreaId = area.LkAreaId;
     }
 }

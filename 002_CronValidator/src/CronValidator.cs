@@ -18,8 +18,9 @@ public class CronValidator(IDateTimeProvider dateTimeProvider) : ICronValidator
     public DateTime GetPreviousRun(string cron)
     {
         var window = _dateTimeProvider.UtcNow;
-        // Returns default(DateTime) when nothing ran in the last ten days. The current instant is
-        // excluded, and blank or invalid input throws here even though validation accepts blank.
-        return CronExpression.Parse(cron, CronFormat.IncludeSeconds).GetOccurrences(window.AddDays(-10), window, fromInclusive: true, toInclusive: false).LastOrDefault();
+        // The latest occurrence before now is the run that is going on, so the one before it is
+        // returned, or default(DateTime) when the last ten days hold fewer than two. Blank or
+        // invalid input throws here even though validation accepts blank.
+        return CronExpression.Parse(cron, CronFormat.IncludeSeconds).GetOccurrences(window.AddDays(-10), window, fromInclusive: true, toInclusive: false).SkipLast(1).LastOrDefault();
     }
 }

@@ -1,18 +1,9 @@
-using AlvoLor.Application.Interfaces.Common;
-
 namespace AlvoLor.Tests;
 
 public class CronValidatorTests
 {
-    private sealed class FixedClock(DateTime utcNow) : IDateTimeProvider
-    {
-        public DateTime Now => UtcNow.ToLocalTime();
-        public DateTime UtcNow => utcNow;
-        public DateOnly NowDateOnly => DateOnly.FromDateTime(Now);
-    }
-
     private static readonly CronValidator.CronValidator Validator =
-        new(new FixedClock(new DateTime(2026, 3, 10, 3, 20, 0, DateTimeKind.Utc)));
+        new(new FixedClock(new DateTime(2026, 3, 10, 3, 30, 0, 500, DateTimeKind.Utc)));
 
     [Fact]
     public void ValidateCronExpression_TakesSixFieldsOrBlank()
@@ -24,10 +15,10 @@ public class CronValidatorTests
     }
 
     [Fact]
-    public void GetPreviousRun_IsTheLastOccurrenceBeforeNow()
+    public void GetPreviousRun_IsTheOccurrenceBeforeTheOneThatStartedThisRun()
     {
         Assert.Equal(new DateTime(2026, 3, 9, 3, 30, 0, DateTimeKind.Utc), Validator.GetPreviousRun("0 30 3 * * *"));
-        Assert.Equal(new DateTime(2026, 3, 10, 3, 10, 0, DateTimeKind.Utc), Validator.GetPreviousRun("0 0/10 * * * *"));
+        Assert.Equal(new DateTime(2026, 3, 10, 3, 20, 0, DateTimeKind.Utc), Validator.GetPreviousRun("0 0/10 * * * *"));
         Assert.Equal(default, Validator.GetPreviousRun("0 0 0 1 1 *"));
     }
 }

@@ -12,9 +12,9 @@ public class JobTests
     private const string StagedAreas = "SELECT Name, ShouldDelete FROM StagingAreaOfInterest";
     private const string Areas = "SELECT Name, FilePath FROM AreaOfInterest";
 
-    private static async Task<LamService> StartWithAreaInProd(JsonObject? lkData = null, Action<JsonObject>? settings = null)
+    private static async Task<LamService> StartWithAreaInProd(JsonObject? lkData = null, Action<JsonObject>? settings = null, DateTime? utcNow = null)
     {
-        var lam = await LamService.StartAsync(lkData, settings);
+        var lam = await LamService.StartAsync(lkData, settings, utcNow);
         lam.DropInWatch("cable-area.gpkg");
         await lam.SyncAreas();
         await lam.CheckApprovals();
@@ -260,10 +260,12 @@ public class JobTests
     }
 
     [Fact]
-    public async Task SendEmailReport_MailsTheCasesWithIssues()
+    public async Task SendEmailReport_MailsTheCasesWithIssuesImportedSinceTheLastReport()
     {
-        await using var lam = await StartWithAreaInProd();
+        // Run as its cron (default 03:30 UTC) starts it: just after an occurrence.
+        await using var lam = await StartWithAreaInProd(utcNow: new DateTime(2026, 12, 14, 3, 30, 0, 500, DateTimeKind.Utc));
         await lam.AnswerCases();
+        lam.Query("UPDATE \"Case\" SET ImportedAt = @imported", ("@imported", new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc)));
 
         await lam.Run<ISendEmailReportHandler>(h => h.Handle(CancellationToken.None));
 

@@ -1,10 +1,12 @@
 using System.Text.Json.Nodes;
+using AlvoLor.Application.Interfaces.Common;
 using AlvoLor.Application.Interfaces.Handlers;
 using AlvoLor.Infrastructure.Interfaces;
 using AlvoLor.Lam.Scheduler;
 using LkApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -35,7 +37,10 @@ public sealed class LamService : IAsyncDisposable
     public static JsonObject SampleLkData() =>
         JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")))!.AsObject();
 
-    public static async Task<LamService> StartAsync(JsonObject? lkData = null, Action<JsonObject>? changeSettings = null)
+    /// <summary>
+    /// With utcNow, the service's clock (IDateTimeProvider) stands still at that time.
+    /// </summary>
+    public static async Task<LamService> StartAsync(JsonObject? lkData = null, Action<JsonObject>? changeSettings = null, DateTime? utcNow = null)
     {
         var root = Directory.CreateTempSubdirectory("lam-").FullName;
         var dataFile = Path.Combine(root, "lk-data.json");
@@ -46,7 +51,14 @@ public sealed class LamService : IAsyncDisposable
         Directory.CreateDirectory(Path.Combine(root, "gis-data"));
         var settings = WriteSettings(root, lkApi.Urls.First() + "/", changeSettings);
         var factory = new WebApplicationFactory<ScheduledJobException>()
-            .WithWebHostBuilder(host => host.UseSetting("settings", settings));
+            .WithWebHostBuilder(host =>
+            {
+                host.UseSetting("settings", settings);
+                if (utcNow is { } now)
+                {
+                    host.ConfigureTestServices(services => services.AddSingleton<IDateTimeProvider>(new FixedClock(now)));
+                }
+            });
         var service = new LamService(root, lkApi, factory);
 
         using var scope = factory.Services.CreateScope();

@@ -76,7 +76,7 @@ public class TickerScheduler(
     {
         while (!stopping.IsCancellationRequested)
         {
-            var next = function.Schedule!.GetNextOccurrence(DateTime.UtcNow, TimeZoneInfo.Local);
+            var next = function.Schedule!.GetNextOccurrence(DateTime.UtcNow);
             if (next is null)
             {
                 return;

@@ -37,8 +37,9 @@ public class LemmyDbContext(DbContextOptions<LemmyDbContext> options) : DbContex
                 .HasConversion(
                     c => JsonSerializer.Serialize(c, JsonSerializerOptions.Default),
                     body => JsonSerializer.Deserialize<CableOwnerCase>(body, JsonSerializerOptions.Default)!);
-            processingCase.HasMany(c => c.Recipients).WithOne().HasForeignKey("CaseId");
-            processingCase.HasMany(c => c.Issues).WithOne().HasForeignKey("CaseId");
+            // Recipients and issues are removed with their case.
+            processingCase.HasMany(c => c.Recipients).WithOne().HasForeignKey("CaseId").OnDelete(DeleteBehavior.Cascade);
+            processingCase.HasMany(c => c.Issues).WithOne().HasForeignKey("CaseId").OnDelete(DeleteBehavior.Cascade);
         });
         modelBuilder.Entity<ProcessingCaseRecipient>().ToTable("ProcessingCaseRecipient");
         modelBuilder.Entity<ProcessingCaseIssue>().ToTable("ProcessingCaseIssue");

@@ -54,12 +54,7 @@ public class ProcessingCaseRepository : IProcessingCaseRepository
 
     public void RemoveProcessingCase(ProcessingCase processingCase)
     {
-        // Recipients and issues are removed with the case: a case added in the same transaction is
-        // detached, and its children would otherwise still be inserted. DetectChanges first tracks
-        // the issues added since the case was loaded or added.
-        _context.ChangeTracker.DetectChanges();
-        _context.RemoveRange(processingCase.Recipients.ToList());
-        _context.RemoveRange(processingCase.Issues.ToList());
+        // Whether recipients and issues are removed too depends on the cascade rules of the model.
         _context.ProcessingCases.Remove(processingCase);
     }
 }

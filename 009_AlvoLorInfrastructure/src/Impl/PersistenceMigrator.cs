@@ -6,10 +6,17 @@ namespace AlvoLor.Infrastructure.Impl;
 /// <summary>
 /// Brings the database up to the newest migration.
 /// </summary>
-public class PersistenceMigrator(IMigrationRunner migrationRunner) : IPersistenceMigrator
+public class PersistenceMigrator : IPersistenceMigrator
 {
+    private readonly IMigrationRunner _migrationRunner;
+
+    public PersistenceMigrator(IMigrationRunner migrationRunner)
+    {
+        _migrationRunner = migrationRunner;
+    }
+
     public void Migrate()
     {
-        migrationRunner.MigrateUp();
+        _migrationRunner.MigrateUp();
     }
 }

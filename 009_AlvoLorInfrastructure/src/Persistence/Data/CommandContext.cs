@@ -5,23 +5,25 @@ namespace AlvoLor.Infrastructure.Persistence.Data;
 /// <summary>
 /// Runs a unit of work on the scoped LemmyDbContext in one database transaction.
 /// </summary>
-public class CommandContext(LemmyDbContext dbContext) : ICommandContext
+public class CommandContext : ICommandContext
 {
+    private readonly LemmyDbContext _dbContext;
+
+    public CommandContext(LemmyDbContext dbContext)
+    {
+        _dbContext = dbContext;
+    }
+
     public async Task<Guid> BeginLemmyTransaction(CancellationToken cancellation)
     {
-        var transaction = await dbContext.Database.BeginTransactionAsync(cancellation);
+        var transaction = await _dbContext.Database.BeginTransactionAsync(cancellation);
         return transaction.TransactionId;
     }
 
     public async Task SaveAndCommitTransaction(Guid transactionId, CancellationToken cancellation)
     {
-        var transaction = dbContext.Database.CurrentTransaction;
-        if (transaction?.TransactionId != transactionId)
-        {
-            throw new InvalidOperationException($"Transaction {transactionId} is not the open transaction.");
-        }
-
-        await dbContext.SaveChangesAsync(cancellation);
+        var transaction = _dbContext.Database.CurrentTransaction!;
+        await _dbContext.SaveChangesAsync(cancellation);
         await transaction.CommitAsync(cancellation);
         await transaction.DisposeAsync();
     }

@@ -9,8 +9,12 @@ namespace AlvoLor.Infrastructure.Persistence.Data;
 /// Maps the entities onto the tables that the migrations create; the migrations alone make the
 /// schema.
 /// </summary>
-public class LemmyDbContext(DbContextOptions<LemmyDbContext> options) : DbContext(options)
+public class LemmyDbContext : DbContext
 {
+    public LemmyDbContext(DbContextOptions<LemmyDbContext> options) : base(options)
+    {
+    }
+
     public DbSet<AreaOfInterest> AreaOfInterests => Set<AreaOfInterest>();
     public DbSet<StagingAreaOfInterest> StagingAreaOfInterests => Set<StagingAreaOfInterest>();
     public DbSet<LemmyCase> LemmyCases => Set<LemmyCase>();

@@ -47,8 +47,11 @@ public class GeoPackageReaderTests
     [Fact]
     public void Open_RefusesAFileWithoutFeatureTables()
     {
-        var empty = Path.Combine(Directory.CreateTempSubdirectory().FullName, "empty.gpkg");
+        var attributesOnly = Path.Combine(Directory.CreateTempSubdirectory().FullName, "attributes-only.gpkg");
+        System.IO.File.Copy(File, attributesOnly);
+        LamService.Query(attributesOnly, "UPDATE gpkg_contents SET data_type = 'attributes'");
 
-        Assert.ThrowsAny<Exception>(() => GeoPackageReader.Open(empty, enablePool: false));
+        var refused = Assert.Throws<InvalidOperationException>(() => GeoPackageReader.Open(attributesOnly, enablePool: false));
+        Assert.Equal("No feature tables found in GeoPackage", refused.Message);
     }
 }

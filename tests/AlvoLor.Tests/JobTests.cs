@@ -240,7 +240,7 @@ public class JobTests
     {
         await using var lam = await StartWithAreaInProd();
         await lam.AnswerCases();
-        lam.Query("UPDATE \"Case\" SET ImportedAt = @old WHERE CaseNumber <> '2026-000101'", ("@old", DateTime.UtcNow.AddDays(-60)));
+        lam.Query("UPDATE \"Case\" SET ImportedAt = @old WHERE CaseNumber <> @kept", ("@old", DateTime.UtcNow.AddDays(-60)), ("@kept", "2026-000101"));
 
         Assert.Equal(2, await lam.Run<IClearCasesHandler, int>(h => h.Handle(CancellationToken.None)));
 

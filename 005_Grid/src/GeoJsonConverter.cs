@@ -225,10 +225,11 @@ namespace Grid
         /// <param name="geoJson">GeoJson as a string</param>
         private static void ValidateCoordinateFormatting(string geoJson)
         {
-            // Matches a literal null anywhere after a "coordinates" key up to a closing bracket;
-            // the timeout bounds matching time on large or hostile input and a timeout throws
-            // RegexMatchTimeoutException.
-            if (Regex.IsMatch(geoJson, @"(?>.*?)coordinates(?>.{1,2}: \[.*?(?<thebad>null)+\])", RegexOptions.None,
+            // Matches a literal null inside the value of a "coordinates" key, which holds only
+            // brackets, numbers, commas and white space, on one line or several and with or without
+            // spaces; the timeout bounds matching time on large or hostile input and a timeout
+            // throws RegexMatchTimeoutException.
+            if (Regex.IsMatch(geoJson, @"coordinates""\s*:[-+.\deE\s,\[\]]*(?<thebad>null)", RegexOptions.None,
                 new TimeSpan(0, 0, MaxTimeoutValueForValidationRegex)))
                 throw new FormatException("All coordinates must have a value, no nulls allowed.");
         }
@@ -240,6 +241,9 @@ namespace Grid
             // forever.
             if (threads < 1)
                 throw new ArgumentException("Number threads must be at least 1.", "threads");
+            // Checked here as well as in ToSquares, so the caller gets the exception and not a
+            // worker thread, where it would end the process.
+            if (squareSize < 10) throw new ArgumentOutOfRangeException("squareSize", "The squaresize cannot be below 10m!");
 
             var allGeometries = geometries.Cast<Geometry>().ToList();
             DateTime start = DateTime.Now;
@@ -280,9 +284,10 @@ namespace Grid
                 workQueue.Count, envSize, numGeometries);
 
             // Set only when the last running worker leaves, so WaitOne returns after all work is
-            // done.
-            var sync = new ManualResetEvent(false);
-            int numberRunning = 0;
+            // done. Every worker is counted before any starts, so no worker touches the event after
+            // it is set and disposed.
+            using var sync = new ManualResetEvent(false);
+            int numberRunning = threads;
 
             var results = new List<Geometry>();
 
@@ -290,10 +295,6 @@ namespace Grid
             {
                 var thread = new Thread(() =>
                 {
-                    // A worker that has not started yet is not counted, so an early finisher could
-                    // set the event while others are still pending.
-                    lock (sync) numberRunning++;
-
                     try
                     {
                         while (true)

@@ -65,8 +65,8 @@ namespace Grid
         /// </summary>
         private static List<Geometry> CreateGeometryUnion(string[] block)
         {
-            // Null is returned here, and the foreach in FromGridToIGeometry would throw on it.
-            if (block.Length == 0) return null;
+            // An empty block gives no geometries.
+            if (block.Length == 0) return new List<Geometry>();
             var geometryList = new List<Geometry>();
             if(block.Length == 1)
             {

@@ -18,6 +18,7 @@ public class GridTests
 
         Assert.Equal(2_000_000, squares.Area, 3);
         Assert.Equal(new Envelope(2000, 4000, 2000, 3000), squares.EnvelopeInternal);
+        Assert.Throws<ArgumentOutOfRangeException>(() => GeoJsonConverter.ConvertToSquares([line], threads: 2, squareSize: 5));
     }
 
     [Fact]
@@ -46,12 +47,19 @@ public class GridTests
         Assert.Equal("area", feature.Attributes["kind"]);
         Assert.Throws<FormatException>(() =>
             GeoJsonConverter.ConvertToGeometry("{\"type\":\"Point\",\"coordinates\": [1.0, null]}"));
+        Assert.Throws<FormatException>(() =>
+            GeoJsonConverter.ConvertToGeometry("{\"type\":\"LineString\",\"coordinates\":[[1.0,2.0],[3.0,null]]}"));
+        Assert.Throws<FormatException>(() =>
+            GeoJsonConverter.ConvertToGeometry("{\"type\": \"Point\",\n \"coordinates\": [\n  1.0,\n  null\n ]\n}"));
+        var nullInAProperty = GeoJsonConverter.ConvertToFeature("{\"type\":\"Feature\",\"geometry\":{\"type\":\"Point\"," +
+            "\"coordinates\": [1.0, 2.0]},\"properties\":{\"remark\":\"voltage [null]\"}}");
+        Assert.Equal(new Coordinate(1, 2), nullInAProperty.Geometry.Coordinate);
     }
 
     [Fact]
     public void GeometryConverter_TurnsGridCellsIntoShrunkenPolygons()
     {
-        var polygons = GeometryConverter.FromGridToIPolygon([["1_1", "2_1"], ["5_5"]]);
+        var polygons = GeometryConverter.FromGridToIPolygon([["1_1", "2_1"], [], ["5_5"]]);
 
         Assert.Equal(2, polygons.Count);
         Assert.Equal(new Envelope(1100, 2900, 1100, 1900), polygons[0].EnvelopeInternal);

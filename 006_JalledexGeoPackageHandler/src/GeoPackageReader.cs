@@ -136,10 +136,15 @@ public class GeoPackageReader : IDisposable
 
     /// <summary>
     /// Builds the R-tree table name as rtree_&lt;table&gt;_&lt;column&gt;. Returns null when the
-    /// table has no gpkg_rtree_index extension row, and spatial queries then scan the whole table.
+    /// file has no gpkg_extensions table (the table is optional) or the table has no
+    /// gpkg_rtree_index extension row, and spatial queries then scan the whole table.
     /// </summary>
     private static string? GetRTreeIndexName(SqliteConnection connection, string tableName)
     {
+        using var tableCmd = new SqliteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'gpkg_extensions'", connection);
+        if (Convert.ToInt32(tableCmd.ExecuteScalar()) == 0)
+            return null;
+
         var query = @"
             SELECT 'rtree_' || table_name || '_' || column_name
             FROM gpkg_extensions
@@ -200,9 +205,9 @@ public class GeoPackageReader : IDisposable
             if (geometry != null)
             {
                 // Points are filtered on their own envelope because their header usually carries
-                // no envelope. Other geometries use the header envelope, and one stored without an
-                // envelope is dropped.
-                var geomBbox = geometry is Point ? geometry.EnvelopeInternal : BinaryReader.ReadEnvelope(blob);
+                // no envelope. Other geometries use the header envelope, or their own when stored
+                // without one.
+                var geomBbox = geometry is Point ? geometry.EnvelopeInternal : BinaryReader.ReadEnvelope(blob) ?? geometry.EnvelopeInternal;
                 if (geomBbox != null && bbox.Intersects(geomBbox))
                     geometries.Add(geometry);
             }
@@ -215,15 +220,25 @@ public class GeoPackageReader : IDisposable
     {
         var ids = new List<uint>();
 
-        var query = BuildSpatialQuery(selectIdOnly: true);
+        // Without an R-tree the query returns every row, so each row's geometry is checked
+        // against the view here.
+        var hasRTree = !string.IsNullOrEmpty(Info.RTreeIndex);
+        var query = BuildSpatialQuery(selectIdOnly: hasRTree);
         using var cmd = new SqliteCommand(query, GetConnection());
         AddBBoxParameters(cmd, bbox);
 
         using var reader = cmd.ExecuteReader();
         while (reader.Read())
         {
+            if (!hasRTree)
+            {
+                var geometryOrdinal = reader.GetOrdinal(Info.GeometryColumn);
+                var geometry = reader.IsDBNull(geometryOrdinal) ? null : BinaryReader.Read((byte[])reader.GetValue(geometryOrdinal));
+                if (geometry == null || !bbox.Intersects(geometry.EnvelopeInternal)) continue;
+            }
+
             // The cast to uint wraps negative ids and ids above uint.MaxValue.
-            ids.Add((uint)reader.GetInt64(0));
+            ids.Add((uint)reader.GetInt64(reader.GetOrdinal(Info.IdColumn)));
         }
 
         return ids;

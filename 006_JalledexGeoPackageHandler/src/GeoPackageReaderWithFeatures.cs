@@ -22,18 +22,17 @@ public class GeoPackageReaderWithFeatures : GeoPackageReader
     }
 
     /// <summary>
-    /// The argument is forwarded as enablePool even though it is named disablePool, and the
-    /// metadata probe always runs with pooling on.
+    /// The metadata probe always runs with pooling on.
     /// </summary>
     public static new GeoPackageReaderWithFeatures Open(string path, bool disablePool = false, NtsGeometryServices? services = null)
     {
         var connectionString = $"Data Source={path}";
-        return new GeoPackageReaderWithFeatures(GeoPackageReader.LoadGeoPackageInfo(connectionString), disablePool, services);
+        return new GeoPackageReaderWithFeatures(GeoPackageReader.LoadGeoPackageInfo(connectionString), !disablePool, services);
     }
 
     public static new GeoPackageReaderWithFeatures OpenFromConnectionString(string connectionString, bool disablePool = false, NtsGeometryServices? services = null)
     {
-        return new GeoPackageReaderWithFeatures(GeoPackageReader.LoadGeoPackageInfo(connectionString), disablePool, services);
+        return new GeoPackageReaderWithFeatures(GeoPackageReader.LoadGeoPackageInfo(connectionString), !disablePool, services);
     }
 
     /// <summary>

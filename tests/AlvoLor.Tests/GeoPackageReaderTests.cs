@@ -31,6 +31,28 @@ public class GeoPackageReaderTests
     }
 
     [Fact]
+    public void Reader_WithoutExtensionsTableOrHeaderEnvelopes_FindsOnlyTheGeometriesInView()
+    {
+        // No gpkg_extensions table and no R-tree triggers, and the blobs' headers without envelopes.
+        var plain = Path.Combine(Directory.CreateTempSubdirectory().FullName, "plain.gpkg");
+        System.IO.File.Copy(File, plain);
+        LamService.Query(plain, "DROP TABLE gpkg_extensions; DROP TRIGGER rtree_cable_area_geom_update1; DROP TRIGGER rtree_cable_area_geom_update2; " +
+            "DROP TRIGGER rtree_cable_area_geom_update3; DROP TRIGGER rtree_cable_area_geom_update4");
+        foreach (var row in LamService.Query(plain, "SELECT fid, geom FROM cable_area"))
+        {
+            var blob = (byte[])row[1];
+            byte[] withoutEnvelope = [.. blob[..3], (byte)(blob[3] & ~0x0E), .. blob[4..8], .. blob[40..]];
+            LamService.Query(plain, "UPDATE cable_area SET geom = @geom WHERE fid = @fid", ("@geom", withoutEnvelope), ("@fid", row[0]));
+        }
+
+        using var reader = GeoPackageReader.Open(plain, enablePool: false);
+        var substationView = new Envelope(674000, 674900, 6579000, 6579300);
+
+        Assert.Equal([1u], reader.GetObjectIDsInView(substationView));
+        Assert.IsType<Polygon>(Assert.Single(reader.GetGeometriesInView(substationView)));
+    }
+
+    [Fact]
     public void ReaderWithFeatures_GivesTheFeaturesWithTheirAttributes()
     {
         using var reader = GeoPackageReaderWithFeatures.Open(File);

@@ -1,6 +1,7 @@
 using NetTopologySuite;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using System.Buffers.Binary;
 using System.IO;
 
 namespace Jalledex.GeoPackageHandler.Helper;
@@ -34,7 +35,10 @@ public class GeoPackageBinaryReader
         reader.ReadByte();
 
         var flags = reader.ReadByte();
+        // Bit 0 of the flags gives the header's byte order: 0 is big-endian.
         var srid = reader.ReadInt32();
+        if ((flags & 0x01) == 0)
+            srid = BinaryPrimitives.ReverseEndianness(srid);
 
         // Bits 1 to 3 of the flags give the envelope type. Types above 4 are treated as having no
         // envelope, so the WKB offset would then be wrong.
@@ -65,8 +69,8 @@ public class GeoPackageBinaryReader
     }
 
     /// <summary>
-    /// Returns only the X/Y bounds, read from the first four doubles. The flags' byte-order bit is
-    /// ignored, and the doubles are read little-endian.
+    /// Returns only the X/Y bounds, read from the first four doubles in the byte order that the
+    /// flags give.
     /// </summary>
     public Envelope? ReadEnvelope(byte[] gpkgBlob)
     {
@@ -88,10 +92,13 @@ public class GeoPackageBinaryReader
             return null;
 
         // Assume XY envelope only (common case)
-        var minX = reader.ReadDouble();
-        var maxX = reader.ReadDouble();
-        var minY = reader.ReadDouble();
-        var maxY = reader.ReadDouble();
+        double ReadDouble() => (flags & 0x01) == 0
+            ? BitConverter.Int64BitsToDouble(BinaryPrimitives.ReverseEndianness(reader.ReadInt64()))
+            : reader.ReadDouble();
+        var minX = ReadDouble();
+        var maxX = ReadDouble();
+        var minY = ReadDouble();
+        var maxY = ReadDouble();
 
         return new Envelope(minX, maxX, minY, maxY);
     }

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using CoordinateTransformer.Options;
 using AlvoLor.Domain.Exceptions;
 using Microsoft.Extensions.Options;
@@ -44,7 +45,7 @@ public class CoordinateSystemRepository
     }
 
     private static string DefaultCoordinateSystemDefinitions => "CoordinateTransformer.coordinate-systems.conf";
-    private readonly Dictionary<string, CoordinateSystem> _coordinateSystems;
+    private readonly ConcurrentDictionary<string, CoordinateSystem> _coordinateSystems;
 
     /// <summary>
     /// Embedded definitions load first and the configured file second, so a file entry with the
@@ -108,7 +109,8 @@ public class CoordinateSystemRepository
 
     private bool FindAndAddIfDefinedByAlias(string coordinateSystemName)
     {
-        // Adding inside this loop is safe only because the method returns right after the add.
+        // The repository is a singleton: the concurrent dictionary lets one lookup add an alias
+        // while others read or enumerate it.
         foreach (var (_, coordinateSystem) in _coordinateSystems)
         {
             var name = coordinateSystem.Name;

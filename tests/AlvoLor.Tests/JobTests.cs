@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using AlvoLor.Application.Interfaces.Handlers;
 
@@ -134,13 +135,14 @@ public class JobTests
         await using var lam = await StartWithAreaInProd();
         var lkArea = Assert.Single(lam.Lk.Areas.Values);
         var oldBox = Assert.Single(lam.Query("SELECT BoundingBox3006 FROM AreaOfInterest"))[0];
-        // The same name with another geometry: the polygon without the line.
-        lam.DropInWatch("cable-area.gpkg");
-        LamService.Query(Path.Combine(lam.GisFolder, "watch", "cable-area.gpkg"), "DELETE FROM cable_area WHERE fid = 2");
+        // The same area name, in a file with another extension, with another geometry: the polygon
+        // without the line.
+        lam.DropInWatch("cable-area.GPKG");
+        LamService.Query(Path.Combine(lam.GisFolder, "watch", "cable-area.GPKG"), "DELETE FROM cable_area WHERE fid = 2");
 
         Assert.Equal(1, await lam.SyncAreas());
 
-        Assert.Equal(["cable-area.gpkg"], lam.Files("stage"));
+        Assert.Equal(["cable-area.GPKG"], lam.Files("stage"));
         Assert.NotNull(Assert.Single(lam.Lk.Areas.Values).StagedGeometry);
         var staged = Assert.Single(lam.Query("SELECT LkAreaId, BoundingBox3006 FROM StagingAreaOfInterest"));
         Assert.Equal(lkArea.Id, Guid.Parse((string)staged[0]));
@@ -148,10 +150,11 @@ public class JobTests
 
         Assert.Equal(1, await lam.CheckApprovals());
 
-        Assert.Equal(["cable-area.gpkg"], lam.Files("prod"));
+        Assert.Equal(["cable-area.GPKG"], lam.Files("prod"));
         Assert.StartsWith("cable-area.", Assert.Single(lam.Files("history")));
         Assert.Empty(lam.Query(StagedAreas));
-        Assert.Equal(staged[1], Assert.Single(lam.Query("SELECT BoundingBox3006 FROM AreaOfInterest"))[0]);
+        Assert.Equal([staged[1], Path.Combine(lam.GisFolder, "prod", "cable-area.GPKG")],
+            Assert.Single(lam.Query("SELECT BoundingBox3006, FilePath FROM AreaOfInterest")));
     }
 
     [Fact]
@@ -214,7 +217,15 @@ public class JobTests
     [Fact]
     public async Task AnswerCases_ACaseThatFailsMidwayIsRetriedOnTheNextRun()
     {
-        await using var lam = await StartWithAreaInProd();
+        // Case 101 is checked against far-area (the line alone, which it doesn't hit) before cable-area.
+        var lkData = LamService.SampleLkData();
+        lkData["administratorAnswers"]!["far-area"] = "Approved";
+        lkData["cases"]![0]!["recipients"]![0]!["areaNames"] = "far-area, cable-area";
+        await using var lam = await StartWithAreaInProd(lkData);
+        lam.DropInWatch("far-area.gpkg");
+        LamService.Query(Path.Combine(lam.GisFolder, "watch", "far-area.gpkg"), "DELETE FROM cable_area WHERE fid = 1");
+        await lam.SyncAreas();
+        await lam.CheckApprovals();
         var areaFile = Path.Combine(lam.GisFolder, "prod", "cable-area.gpkg");
         File.Move(areaFile, areaFile + ".away");
 
@@ -233,6 +244,26 @@ public class JobTests
             [["2026-000101", 1L], ["2026-000102", 0L], ["2026-000103", 1L]],
             lam.Query("SELECT CaseNumber, Matched FROM \"Case\" ORDER BY CaseNumber"));
         Assert.Equal("replied: no interest", lam.Lk.Answers[("2026-000102", "3f0f5c1e-2a8b-4d57-9c61-0b2e7d4a9f13")].Outcome);
+        Assert.Equal("manual review", lam.Lk.Answers[("2026-000101", "3f0f5c1e-2a8b-4d57-9c61-0b2e7d4a9f13")].Outcome);
+    }
+
+    [Fact]
+    public async Task AnswerCases_FetchesFromTheStartDateWhateverTheCulture()
+    {
+        await using var lam = await StartWithAreaInProd(settings: s => s["CaseHandling"]!["CaseStartDate"] = "2026-12-02");
+        var culture = CultureInfo.CurrentCulture;
+        // Day first: 02/12/2026.
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+        try
+        {
+            await lam.AnswerCases();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Equal([["2026-000102"], ["2026-000103"]], lam.Query("SELECT CaseNumber FROM \"Case\" ORDER BY CaseNumber"));
     }
 
     [Fact]

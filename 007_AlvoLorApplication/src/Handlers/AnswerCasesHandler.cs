@@ -186,9 +186,6 @@ namespace AlvoLor.Application.Handlers
                 }
 
                 bool isMatch = this.answerCasesService.CheckForIntersection(area, bufferedGeometries);
-                // The recipient is marked checked inside the loop. When areaNames is empty it is
-                // never marked checked and has no match, so it gets a no-match reply.
-                recipient.MarkAsChecked();
                 if (isMatch)
                 {
                     // Each matching area is recorded, so a recipient can collect several matched
@@ -196,6 +193,10 @@ namespace AlvoLor.Application.Handlers
                     recipient.MarkAsMatched(areaName);
                 }
             }
+
+            // Marked checked only once every area is checked, so a retry after a failure checks
+            // them all again. With no area names there is no match, so it gets a no-match reply.
+            recipient.MarkAsChecked();
         }
 
         private List<Geometry> GetGeometriesFromCase(

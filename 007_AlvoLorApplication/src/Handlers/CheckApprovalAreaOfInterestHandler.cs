@@ -116,7 +116,8 @@ public class CheckApprovalAreaOfInterestHandler(
                 stagingAreaOfInterest.Name);
             
             gisFilesManagement.MoveToHistoricFolder(_lamSettings.GisFolder, areaOfInterest.FilePath);
-            gisFilesManagement.MoveToProductionFolder(_lamSettings.GisFolder, stagingAreaOfInterest.FilePath);
+            areaOfInterest.FilePath =
+                gisFilesManagement.MoveToProductionFolder(_lamSettings.GisFolder, stagingAreaOfInterest.FilePath);
 
             areaOfInterest.BoundingBox3006 = stagingAreaOfInterest.BoundingBox3006;
             areaOfInterest.BoundingBoxLocalCrs = stagingAreaOfInterest.BoundingBoxLocalCrs;

@@ -62,10 +62,11 @@ public class AreaSwapApprovedService(
             // The old file must be archived before the new one is moved, or production would
             // briefly hold both.
             gisFilesManagement.MoveToHistoricFolder(_lamSettings.GisFolder, aoi.FilePath);
-            gisFilesManagement.MoveToProductionFolder(_lamSettings.GisFolder, stagingAreaOfInterest.FilePath);
+            // The record takes the path returned by the move; its old path is the file just
+            // archived.
+            aoi.FilePath =
+                gisFilesManagement.MoveToProductionFolder(_lamSettings.GisFolder, stagingAreaOfInterest.FilePath);
 
-            // The updated path returned by the move is not stored here, so the record keeps its
-            // old file path.
             aoi.BoundingBox3006 = stagingAreaOfInterest.BoundingBox3006;
             aoi.BoundingBoxLocalCrs = stagingAreaOfInterest.BoundingBoxLocalCrs;
             aoi.UpdatedAt = dateTimeProvider.UtcNow;

@@ -22,7 +22,7 @@ public class AreaOfInterest
 
     public Guid LkAreaId { get; private set; }
 
-    public string FilePath { get; private set; }
+    public string FilePath { get; set; }
 
     public DateTime CreatedAt { get; private set; }
 

@@ -6,6 +6,7 @@ using AlvoLor.Application.Responses;
 using AlvoLor.Domain.Common;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using System.Globalization;
 
 namespace AlvoLor.Infrastructure.HttpClients;
 
@@ -105,9 +106,9 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
 
         _logger.LogDebug($"Fetching filtered cases for organization: {orgId}, from: {from}");
         
-        // The query is appended to the string form of the relative URI. The date uses the current
-        // culture's short date format, so the text sent depends on the server's culture.
-        var requestPath = GetUrl("organization", orgId!, "cableownercasefilter") + $"?from={from.ToShortDateString()}&status=toconfirm";
+        // The query is appended to the string form of the relative URI. The date is sent as
+        // yyyy-MM-dd, whatever the culture the service runs under.
+        var requestPath = GetUrl("organization", orgId!, "cableownercasefilter") + $"?from={from.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}&status=toconfirm";
         
         var client = await GetClient("LkCaller", cancellation);
         var message = new HttpRequestMessage(HttpMethod.Get, requestPath);

@@ -43,7 +43,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         _logger.LogDebug("Request to get area information: " + getAreaRequest.AreaName);
         // The organization id must already be set on the shared identity, since GetClient only
         // refreshes the token and never looks up the organization.
-        var uri = GetUrl("organization", _lkIdentity.OrganizationId!, "area", "affected", "by-name", $"?areaName={getAreaRequest.AreaName}");
+        var uri = GetUrl("organization", _lkIdentity.OrganizationId!, "area", "affected", "by-name", $"?areaName={Uri.EscapeDataString(getAreaRequest.AreaName)}");
         var message = new HttpRequestMessage(HttpMethod.Get, uri);
         var client = await GetClient("LkCaller", cancellation);
         var areas = await SendAsync<IList<GetAreaResponse>>(client, message, cancellation);

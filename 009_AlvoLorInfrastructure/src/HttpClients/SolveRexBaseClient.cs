@@ -170,7 +170,7 @@ public abstract class SolveRexBaseClient<TClient>
             if (responseParsed is null)
             {
                 throw new ResponseBodyException(
-                    $"Response deserialized to null for type {nameof(TResult)}");
+                    $"Response deserialized to null for type {typeof(TResult).Name}");
             }
 
             return responseParsed;

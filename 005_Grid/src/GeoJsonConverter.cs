@@ -241,8 +241,8 @@ namespace Grid
             // forever.
             if (threads < 1)
                 throw new ArgumentException("Number threads must be at least 1.", "threads");
-            // Checked here as well as in ToSquares, so the caller gets the exception and not a
-            // worker thread, where it would end the process.
+            // Squares below 10 m are refused here, before any worker starts, so the caller gets the
+            // exception and not a worker thread, where it would end the process.
             if (squareSize < 10) throw new ArgumentOutOfRangeException("squareSize", "The squaresize cannot be below 10m!");
 
             var allGeometries = geometries.Cast<Geometry>().ToList();
@@ -358,9 +358,6 @@ namespace Grid
 
         private static Geometry ToSquares(STRtree<Geometry> strTree, Envelope areaEnvelope, double squareSize = 1000)
         {
-            // Squares below 10 m are refused.
-            if (squareSize < 10) throw new ArgumentOutOfRangeException("squareSize", "The squaresize cannot be below 10m!");
-
             // Snaps corners down to the square grid so squares line up across tiles. Example: size
             // 1000 and MinX 2500 give 2000.
             var lowerBoundarySquareCorner =

@@ -228,17 +228,18 @@ public class GeoPackageReader : IDisposable
         AddBBoxParameters(cmd, bbox);
 
         using var reader = cmd.ExecuteReader();
+        var idOrdinal = reader.GetOrdinal(Info.IdColumn);
+        var geometryOrdinal = hasRTree ? -1 : reader.GetOrdinal(Info.GeometryColumn);
         while (reader.Read())
         {
             if (!hasRTree)
             {
-                var geometryOrdinal = reader.GetOrdinal(Info.GeometryColumn);
                 var geometry = reader.IsDBNull(geometryOrdinal) ? null : BinaryReader.Read((byte[])reader.GetValue(geometryOrdinal));
                 if (geometry == null || !bbox.Intersects(geometry.EnvelopeInternal)) continue;
             }
 
             // The cast to uint wraps negative ids and ids above uint.MaxValue.
-            ids.Add((uint)reader.GetInt64(reader.GetOrdinal(Info.IdColumn)));
+            ids.Add((uint)reader.GetInt64(idOrdinal));
         }
 
         return ids;

@@ -61,14 +61,21 @@ namespace AlvoLor.Application.Handlers
                 if (IsTextFile(file))
                 {
                     // Each file gets its own transaction, so one file's staging rows are committed
-                    // independently of the others.
+                    // independently of the others. It is committed even when the file fails, so
+                    // the rows stay in step with the files already moved.
                     var delTransaction = await dbContext.BeginLemmyTransaction(cancellationToken);
-                    if (await MarkAreaToDeleted(file, cancellationToken))
+                    try
                     {
-                        logger.LogInformation("An area deletion was requested by the file: {file}", file);
-                        affectedAreas++;
+                        if (await MarkAreaToDeleted(file, cancellationToken))
+                        {
+                            logger.LogInformation("An area deletion was requested by the file: {file}", file);
+                            affectedAreas++;
+                        }
                     }
-                    await dbContext.SaveAndCommitTransaction(delTransaction, cancellationToken);
+                    finally
+                    {
+                        await dbContext.SaveAndCommitTransaction(delTransaction, cancellationToken);
+                    }
                 }
                 else if (!CheckFileIsSqlite(file))
                 {
@@ -81,8 +88,14 @@ namespace AlvoLor.Application.Handlers
                 else
                 {
                     var transaction = await dbContext.BeginLemmyTransaction(cancellationToken);
-                    await AddOrUpdateAreaOfInterest(file, cancellationToken);
-                    await dbContext.SaveAndCommitTransaction(transaction, cancellationToken);
+                    try
+                    {
+                        await AddOrUpdateAreaOfInterest(file, cancellationToken);
+                    }
+                    finally
+                    {
+                        await dbContext.SaveAndCommitTransaction(transaction, cancellationToken);
+                    }
                     // Counted even when the geometry could not be read and the file was moved to
                     // rejected.
                     affectedAreas++;

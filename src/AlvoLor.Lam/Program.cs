@@ -24,8 +24,8 @@ builder.Services
     .AddInfrastructure(builder.Configuration)
     .AddCoordinateTransformer(builder.Configuration)
     .AddCronValidator(builder.Configuration)
-    .AddSquareMaster(builder.Configuration)
-    .AddGeoPackageLord(builder.Configuration)
+    .AddSquareMaker(builder.Configuration)
+    .AddGeoPackageManager(builder.Configuration)
     .AddSchedulerServices(builder.Configuration)
     .AddSingleton<SyncGate>();
 

@@ -17,10 +17,10 @@ public class CronValidator(IDateTimeProvider dateTimeProvider) : ICronValidator
 
     public DateTime GetPreviousRun(string cron)
     {
-        var window = _dateTimeProvider.UtcNow;
+        var now = _dateTimeProvider.UtcNow;
         // The latest occurrence before now is the run that is going on, so the one before it is
         // returned, or default(DateTime) when the last ten days hold fewer than two. Blank or
         // invalid input throws here even though validation accepts blank.
-        return CronExpression.Parse(cron, CronFormat.IncludeSeconds).GetOccurrences(window.AddDays(-10), window, fromInclusive: true, toInclusive: false).SkipLast(1).LastOrDefault();
+        return CronExpression.Parse(cron, CronFormat.IncludeSeconds).GetOccurrences(now.AddDays(-10), now, fromInclusive: true, toInclusive: false).SkipLast(1).LastOrDefault();
     }
 }

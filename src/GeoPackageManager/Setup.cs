@@ -6,7 +6,7 @@ namespace GeoPackageManager;
 
 public static class Setup
 {
-    public static IServiceCollection AddGeoPackageLord(this IServiceCollection services, IConfiguration configuration)
+    public static IServiceCollection AddGeoPackageManager(this IServiceCollection services, IConfiguration configuration)
     {
         // Scoped, so each scope gets its own reader cache; readers left open are not disposed with
         // the scope by this class.

@@ -428,7 +428,7 @@ namespace Grid
                     SubdivideEnvelope(new Envelope(envelope.MinX + envelope.Width / 2, envelope.MaxX,
                         envelope.MinY + envelope.Height / 2, envelope.MaxY), maxArea));
 
-                foreach (var envelope1 in subdivisions) yield return envelope1;
+                foreach (var subdivision in subdivisions) yield return subdivision;
             }
         }
 

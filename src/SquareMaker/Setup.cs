@@ -9,7 +9,7 @@ namespace SquareMaker;
 /// </summary>
 public static class Setup
 {
-    public static IServiceCollection AddSquareMaster(this IServiceCollection services, IConfiguration configuration)
+    public static IServiceCollection AddSquareMaker(this IServiceCollection services, IConfiguration configuration)
     {
         // Scoped lifetime gives each scope its own instance.
         _ = services.AddScoped<ISquarify, Squarify>();

@@ -47,11 +47,11 @@ namespace AlvoLor.Application.Common
         {
             var fileInfo = new FileInfo(file);
 
-            var fileInfoWithDate = Path.GetFileNameWithoutExtension(fileInfo.Name);
+            var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(fileInfo.Name);
 
             // The time has one-second resolution, so two moves of the same name within one second
             // produce the same target, and the second move throws.
-            return $"{fileInfoWithDate}.{_dateTimeProvider.Now.ToString("yyyy-MM-ddTHH.mm.ss")}{fileInfo.Extension}";
+            return $"{fileNameWithoutExtension}.{_dateTimeProvider.Now.ToString("yyyy-MM-ddTHH.mm.ss")}{fileInfo.Extension}";
         }
 
         public string GetFileName(string filePath)

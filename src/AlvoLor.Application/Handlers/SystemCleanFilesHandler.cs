@@ -31,11 +31,11 @@ namespace AlvoLor.Application.Handlers
         {
             int numberOfDeletedFiles = 0;
 
-            var rejectedFilesFodler = Path.Combine(_lamSettings.GisFolder, "rejected");
-            numberOfDeletedFiles += RemoveOldFilesFromFolder(rejectedFilesFodler, _lamSettings.MaxAgeOfRejectedFilesInDays);
+            var rejectedFilesFolder = Path.Combine(_lamSettings.GisFolder, "rejected");
+            numberOfDeletedFiles += RemoveOldFilesFromFolder(rejectedFilesFolder, _lamSettings.MaxAgeOfRejectedFilesInDays);
 
-            var archivedFouder = Path.Combine(_lamSettings.GisFolder, "history");
-            numberOfDeletedFiles += RemoveOldFilesFromFolder(archivedFouder, _lamSettings.MaxAgeOfHistoryFilesInDays);
+            var archivedFolder = Path.Combine(_lamSettings.GisFolder, "history");
+            numberOfDeletedFiles += RemoveOldFilesFromFolder(archivedFolder, _lamSettings.MaxAgeOfHistoryFilesInDays);
 
             return Task.FromResult(numberOfDeletedFiles);
         }

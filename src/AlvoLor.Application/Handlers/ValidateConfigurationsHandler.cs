@@ -76,7 +76,7 @@ namespace AlvoLor.Application.Handlers
         {
             var errors = new List<ConfigurationValidationError>();
 
-            errors.AddRange(ValidateCaseHandingSettings());
+            errors.AddRange(ValidateCaseHandlingSettings());
             errors.AddRange(ValidateCronJobSettings());
             errors.AddRange(ValidateDatabaseSettings());
             errors.AddRange(ValidateLamSettings());
@@ -292,7 +292,7 @@ namespace AlvoLor.Application.Handlers
             return errors;
         }
 
-        private IEnumerable<ConfigurationValidationError> ValidateCaseHandingSettings()
+        private IEnumerable<ConfigurationValidationError> ValidateCaseHandlingSettings()
         {
             var errors = new List<ConfigurationValidationError>();
 

@@ -78,9 +78,9 @@ public class AreaSwapApprovedService(
             // The path returned by the move becomes the new record's file path.
             var filePath =
                 gisFilesManagement.MoveToProductionFolder(_lamSettings.GisFolder, stagingAreaOfInterest.FilePath);
-            var diskFile = new AreaOfInterest(stagingAreaOfInterest.LkAreaId, stagingAreaOfInterest.Name, filePath,
+            var newAoi = new AreaOfInterest(stagingAreaOfInterest.LkAreaId, stagingAreaOfInterest.Name, filePath,
                 stagingAreaOfInterest.BoundingBoxLocalCrs, stagingAreaOfInterest.BoundingBox3006);
-            await areaOfInterestRepository.AddAsync(diskFile, cancellationToken);
+            await areaOfInterestRepository.AddAsync(newAoi, cancellationToken);
         }
 
         // An Id of zero or less means the staging row was never stored, so there is nothing to

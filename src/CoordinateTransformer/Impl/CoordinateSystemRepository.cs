@@ -158,14 +158,14 @@ public class CoordinateSystemRepository
         _coordinateSystems[alias.ToLower()] = coordinateSystem;
     }
 
-    private static List<string> ReadDefaultCoordinateDefinitions(string templateName)
+    private static List<string> ReadDefaultCoordinateDefinitions(string resourceName)
     {
         // The resource name is the default namespace plus the file name, so renaming or moving the
         // file breaks loading at startup.
-        using var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(templateName);
+        using var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
         if (stream == null)
         {
-            throw new Exception("Could not find resource " + templateName);
+            throw new Exception("Could not find resource " + resourceName);
         }
 
         using var reader = new StreamReader(stream);

@@ -31,14 +31,14 @@ public class AreaApprovalJob
     }
     
     [TickerFunction(functionName: "AreaApprovalJob", cronExpression: "%Jobs:checkAreaChangeApprovalCron%", TickerTaskPriority.Normal)]
-    public async Task AreaSync(TickerFunctionContext context, CancellationToken cancellationToken)
+    public async Task AreaApproval(TickerFunctionContext context, CancellationToken cancellationToken)
     {
-        _logger.LogDebug("{Job} started", nameof(AreaSync));
+        _logger.LogDebug("{Job} started", nameof(AreaApproval));
 
         // WaitAsync blocks until the gate is free, so unlike AnswerCasesJob this run is delayed
         // rather than skipped when another job is busy.
         await using var lease = await _syncGate.WaitAsync(cancellationToken);
-        _logger.LogDebug("{Job} locked acquired", nameof(AreaSync));
+        _logger.LogDebug("{Job} locked acquired", nameof(AreaApproval));
 
         _logger.LogDebug("Start healthcheck");
         
@@ -58,7 +58,7 @@ public class AreaApprovalJob
         var amountAffected = await _checkApprovalAreaOfInterestHandler.Handle(cancellationToken);
         _logger.LogDebug(
             "{Job} area approval completed. Total affected areas: {amountAffected}", 
-            nameof(AreaSync),
+            nameof(AreaApproval),
             amountAffected);
     }
 }

@@ -42,11 +42,11 @@ public class ClearCasesJob
         var watch = Stopwatch.StartNew();
 
         _logger.LogInformation("Clearing cases");
-        var totalDeletedIssues = await _clearCasesHandler.Handle(cancellationToken);
+        var totalDeletedCases = await _clearCasesHandler.Handle(cancellationToken);
         
         _logger.LogInformation("{Job} ended: {ElapsedTime}ms. Deleted {DeletedCases} cases",
             nameof(ClearCasesSync),
             watch.ElapsedMilliseconds,
-            totalDeletedIssues);
+            totalDeletedCases);
     }
 }

@@ -12,14 +12,14 @@ namespace AlvoLor.Lam.Scheduler.Jobs;
 public class SystemCleanJob
 {
     private readonly ILogger<SystemCleanJob> _logger;
-    private readonly ISystemCleanFilesHandler _systemCleanFilsHandler;
+    private readonly ISystemCleanFilesHandler _systemCleanFilesHandler;
 
     public SystemCleanJob(
         ILogger<SystemCleanJob> logger,
-        ISystemCleanFilesHandler systemCleanFilsHandler)
+        ISystemCleanFilesHandler systemCleanFilesHandler)
     {
         _logger = logger;
-        _systemCleanFilsHandler = systemCleanFilsHandler;
+        _systemCleanFilesHandler = systemCleanFilesHandler;
     }
 
     [TickerFunction(
@@ -33,7 +33,7 @@ public class SystemCleanJob
         // If the handler throws, no end line is logged; the exception goes to the configured
         // ScheduledJobException handler.
         var watch = Stopwatch.StartNew();
-        var totalDeletedFiles = await _systemCleanFilsHandler.Handle(cancellationToken);
+        var totalDeletedFiles = await _systemCleanFilesHandler.Handle(cancellationToken);
         
         _logger.LogInformation("{Job} ended: {ElapsedTime}ms. Deleted {DeletedCases} files",
             nameof(SystemCleanJob),

@@ -69,11 +69,11 @@ namespace AlvoLor.Application
 
 			// Folder names are fixed; other code that looks for these folders must use the same
 			// names.
-			CheckAndCreateGisFolder(gisFolder, "watch");
-			CheckAndCreateGisFolder(gisFolder, "stage");
-			CheckAndCreateGisFolder(gisFolder, "rejected");
-			CheckAndCreateGisFolder(gisFolder, "prod");
-			CheckAndCreateGisFolder(gisFolder, "history");
+			CheckAndCreateGisFolder(gisFolder, Constants.GisFolders.WatchFolder);
+			CheckAndCreateGisFolder(gisFolder, Constants.GisFolders.StageFolder);
+			CheckAndCreateGisFolder(gisFolder, Constants.GisFolders.RejectedFolder);
+			CheckAndCreateGisFolder(gisFolder, Constants.GisFolders.ProdFolder);
+			CheckAndCreateGisFolder(gisFolder, Constants.GisFolders.HistoryFolder);
 		}
 
 		/// <summary>

@@ -73,19 +73,19 @@ public static class SetupInfrastructureServices
         services.AddSingleton(new LkIdentity());
         // The three named clients differ only by name; each reads BaseUrl at creation, and an
         // empty or relative BaseUrl makes the Uri constructor throw.
-        services.AddHttpClient("LkCaller", (serviceProvider, httpClient) => {
+        services.AddHttpClient(Constants.LkHttpClientName, (serviceProvider, httpClient) => {
             var lkSettings = serviceProvider.GetRequiredService<IOptions<LkSettings>>().Value;
             httpClient.BaseAddress = new Uri(lkSettings.BaseUrl);
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
         });
         
-        services.AddHttpClient("LkAuth", (serviceProvider, httpClient) => {
+        services.AddHttpClient(Constants.LkAuthHttpClientName, (serviceProvider, httpClient) => {
             var lkSettings = serviceProvider.GetRequiredService<IOptions<LkSettings>>().Value;
             httpClient.BaseAddress = new Uri(lkSettings.BaseUrl);
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
         });
         
-        services.AddHttpClient("LkHealthCheck", (serviceProvider, httpClient) => {
+        services.AddHttpClient(Constants.LkHealthCheckClientName, (serviceProvider, httpClient) => {
             var lkSettings = serviceProvider.GetRequiredService<IOptions<LkSettings>>().Value;
             httpClient.BaseAddress = new Uri(lkSettings.BaseUrl);
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");

@@ -1,3 +1,4 @@
+using AlvoLor.Application.Common;
 using AlvoLor.Application.Configurations;
 using AlvoLor.Application.Interfaces;
 using AlvoLor.Application.Interfaces.EllaClients;
@@ -44,7 +45,7 @@ namespace AlvoLor.Application.Handlers
         /// </summary>
         public async Task<int> Handle(CancellationToken cancellationToken)
         {
-            var gisFilesDirectory = Path.Combine(_lamSettings.GisFolder, "watch");
+            var gisFilesDirectory = Path.Combine(_lamSettings.GisFolder, Constants.GisFolders.WatchFolder);
             var filesInFolder = gisFilesManagement.GetFilesInFolder(gisFilesDirectory);
 
             if (!filesInFolder.Any())

@@ -1,3 +1,4 @@
+using AlvoLor.Application.Common;
 using AlvoLor.Application.Configurations;
 using AlvoLor.Application.Interfaces.Handlers;
 using AlvoLor.Application.Interfaces.Common;
@@ -31,10 +32,10 @@ namespace AlvoLor.Application.Handlers
         {
             int numberOfDeletedFiles = 0;
 
-            var rejectedFilesFolder = Path.Combine(_lamSettings.GisFolder, "rejected");
+            var rejectedFilesFolder = Path.Combine(_lamSettings.GisFolder, Constants.GisFolders.RejectedFolder);
             numberOfDeletedFiles += RemoveOldFilesFromFolder(rejectedFilesFolder, _lamSettings.MaxAgeOfRejectedFilesInDays);
 
-            var archivedFolder = Path.Combine(_lamSettings.GisFolder, "history");
+            var archivedFolder = Path.Combine(_lamSettings.GisFolder, Constants.GisFolders.HistoryFolder);
             numberOfDeletedFiles += RemoveOldFilesFromFolder(archivedFolder, _lamSettings.MaxAgeOfHistoryFilesInDays);
 
             return Task.FromResult(numberOfDeletedFiles);

@@ -28,7 +28,7 @@ public class GeoServices(IOptions<LamSettings> lamSettings, IGeoTransformer geoT
     public Geometry ConvertGeometry(Feature feature)
     {
         // The source system is always 3006; the target comes from settings.
-        var fromCoordinateSystem = new LamCoordinateSystem(3006);
+        var fromCoordinateSystem = LamCoordinateSystem.SWEREF99TM;
         var toCoordinateSystem = new LamCoordinateSystem(lamSettings.Value.CoordinateSystem);
         var geometry = geoTransformer.ConvertFeatureToCoordinateSystem(feature, fromCoordinateSystem, toCoordinateSystem);
         return geometry;

@@ -5,6 +5,7 @@ using AlvoLor.Application.Responses;
 using AlvoLor.Domain.Common;
 using AlvoLor.Domain.Entities;
 using AlvoLor.Domain.Enums;
+using AlvoLor.Infrastructure.Common;
 using AlvoLor.Infrastructure.Common.Lk;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -45,7 +46,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         // refreshes the token and never looks up the organization.
         var uri = GetUrl("organization", _lkIdentity.OrganizationId!, "area", "affected", "by-name", $"?areaName={Uri.EscapeDataString(getAreaRequest.AreaName)}");
         var message = new HttpRequestMessage(HttpMethod.Get, uri);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var areas = await SendAsync<IList<GetAreaResponse>>(client, message, cancellation);
 
         // Only the first match is used; an empty list gives null rather than an error.
@@ -69,7 +70,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         // Geometry-bearing requests are written with the GeoJSON serializer, not with the
         // System.Text.Json options used for other bodies.
         message.Content = GetGeoContent(areaRequest);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
 
         return await SendAsync<CreateAreaResponse>(client, message, cancellation);
     }
@@ -82,7 +83,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         var uri = GetUrl("area-staging");
         var message = new HttpRequestMessage(HttpMethod.Put, uri);
         message.Content = GetGeoContent(areaRequest);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
 
         return await SendAsync<UpdateAreaResponse>(client, message, cancellation);
     }
@@ -96,7 +97,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         try
         {
             var message = new HttpRequestMessage(HttpMethod.Delete, uri);
-            var client = await GetClient("LkCaller", cancellation);
+            var client = await GetClient(Constants.LkHttpClientName, cancellation);
             await SendAsync(client, message, cancellation);
             return true;
         }
@@ -115,7 +116,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         _logger.LogInformation($"Delete area from Lk, areaId: {areaId}");
         var uri = GetUrl("organization", _lkIdentity.OrganizationId!, "area", $"{areaId}");
         var message = new HttpRequestMessage(HttpMethod.Delete, uri);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         await SendAsync(client, message, cancellation);
     }
 
@@ -124,7 +125,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         _logger.LogInformation($"Request to swap area: {areaId}");
         var uri = GetUrl("area-staging", $"{areaId}", "swap");
         var message = new HttpRequestMessage(HttpMethod.Put, uri);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
 
         await SendAsync(client, message, cancellation);
     }
@@ -134,7 +135,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         _logger.LogInformation($"Request to check if swap is approved for area: {areaId}");
         var uri = GetUrl("area-staging", $"{areaId}", "is-swap-approved");
         var message = new HttpRequestMessage(HttpMethod.Get, uri);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         // The service answers with an enum name, read through the string enum converter, and
         // ToLocalStatus maps it to the local status.
         var result = await SendAsync<AreaOfInterestChangeRequestEnum>(client, message, cancellation);
@@ -146,7 +147,7 @@ public class SolveRexAreaClient : SolveRexBaseClient<SolveRexAreaClient>, ISolve
         _logger.LogInformation($"Request to check if delete is approved for area: {areaId}");
         var uri = GetUrl("area-staging", $"{areaId}", "is-delete-approved");
         var message = new HttpRequestMessage(HttpMethod.Get, uri);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var result = await SendAsync<AreaOfInterestChangeRequestEnum>(client, message, cancellation);
         // The same change-request enum is mapped differently when the check is for a delete.
         return result.ToLocalStatus(actionToDelete: true);

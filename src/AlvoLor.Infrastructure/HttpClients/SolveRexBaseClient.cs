@@ -2,6 +2,7 @@ using AlvoLor.Application.Configurations;
 using AlvoLor.Application.Requests;
 using AlvoLor.Domain.Common;
 using AlvoLor.Domain.Exceptions;
+using AlvoLor.Infrastructure.Common;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System.Net.Http.Headers;
@@ -75,7 +76,7 @@ public abstract class SolveRexBaseClient<TClient>
         if (!string.IsNullOrEmpty(_lkIdentity.OrganizationId)) return;
 
         var requestPath = GetUrl("user", "organization");
-        var client = await GetClient("LkAuth", cancellation);
+        var client = await GetClient(Constants.LkAuthHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Get, requestPath);
         var organizationIds = await SendAsync<Guid[]>(client, message, cancellation);
 
@@ -105,7 +106,7 @@ public abstract class SolveRexBaseClient<TClient>
 
         // The login request is sent without an Authorization header, using a client created
         // directly rather than through GetClient.
-        var client = _httpClientFactory.CreateClient("LkAuth");
+        var client = _httpClientFactory.CreateClient(Constants.LkAuthHttpClientName);
         var requestPath = GetUrl("api-auth");
         // ApiKey must be a valid GUID, or Guid.Parse throws before any request is made.
         var loginRequest = new SolveRexLoginRequest(_lkSettings.Value.ApiUsername, _lkSettings.Value.ApiPassword, Guid.Parse(_lkSettings.Value.ApiKey));
@@ -213,7 +214,7 @@ public abstract class SolveRexBaseClient<TClient>
         var uri = GetUrl("organization", "notification");
         var message = new HttpRequestMessage(HttpMethod.Post, uri);
         message.Content = GetContent(notificationRequest);
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
 
         await SendAsync(client, message, cancellation);
     }

@@ -4,6 +4,7 @@ using AlvoLor.Application.Interfaces.EllaClients;
 using AlvoLor.Application.Requests;
 using AlvoLor.Application.Responses;
 using AlvoLor.Domain.Common;
+using AlvoLor.Infrastructure.Common;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System.Globalization;
@@ -40,7 +41,7 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
         var requestPath = GetUrl("organization", _lkIdentity.OrganizationId!, "cableOwnerCases", "ToConfirm", "after",
             previousCaseId, limit.ToString());
 
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Get, requestPath);
         var cableOwnerCases = await SendAsync<List<CableOwnerCase>>(client, message, cancellation);
 
@@ -60,7 +61,7 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
         var requestPath = GetUrl("organization", _lkIdentity.OrganizationId!, "cableOwnerCase", caseId, areaType,
             "caseRecipient", recipientId.ToString(), "take");
 
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Post, requestPath);
         await SendAsync(client, message, cancellation);
     }
@@ -76,7 +77,7 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
         var requestPath = GetUrl("organization", _lkIdentity.OrganizationId!, "cableOwnerCase", caseId, areaType,
             "caseRecipient", recipientId.ToString(), "manual-review");
 
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Post, requestPath);
         await SendAsync(client, message, cancellation);
     }
@@ -90,7 +91,7 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
         var requestPath = GetUrl("organization", _lkIdentity.OrganizationId!, "cableownercase", caseId, areaType,
             "caserecipient", recipientId.ToString(), "reply");
 
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Post, requestPath);
         message.Content = GetContent(caseReply);
 
@@ -110,7 +111,7 @@ public class SolveRexCaseClient : SolveRexBaseClient<SolveRexCaseClient>, ISolve
         // yyyy-MM-dd, whatever the culture the service runs under.
         var requestPath = GetUrl("organization", orgId!, "cableownercasefilter") + $"?from={from.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}&status=toconfirm";
         
-        var client = await GetClient("LkCaller", cancellation);
+        var client = await GetClient(Constants.LkHttpClientName, cancellation);
         var message = new HttpRequestMessage(HttpMethod.Get, requestPath);
 
         var cableOwnerCases = await SendAsync<List<CableOwnerCase>>(client, message, cancellation);

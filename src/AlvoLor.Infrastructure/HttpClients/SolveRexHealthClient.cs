@@ -1,5 +1,6 @@
 using AlvoLor.Application.Configurations;
 using AlvoLor.Application.Interfaces.EllaClients;
+using AlvoLor.Infrastructure.Common;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
@@ -24,7 +25,7 @@ public class SolveRexHealthClient : ISolveRexHealthClient
 
     public async Task<bool> CheckHealth(CancellationToken ct = default)
     {
-        var client = _httpClientFactory.CreateClient("LkHealthCheck");
+        var client = _httpClientFactory.CreateClient(Constants.LkHealthCheckClientName);
         try
         {
             var response = await client.GetAsync(_lkSettings.Value.HealthCheckEndpoint, ct);

@@ -7,6 +7,7 @@ using AlvoLor.Application.Interfaces.Persistence;
 using AlvoLor.Domain.Common;
 using AlvoLor.Infrastructure.Common;
 using AlvoLor.Infrastructure.HttpClients;
+using AlvoLor.Infrastructure.Impl;
 using AlvoLor.Infrastructure.Interfaces;
 using AlvoLor.Infrastructure.Persistence.Data;
 using AlvoLor.Infrastructure.Persistence.Repository;
@@ -27,7 +28,7 @@ public static class SetupInfrastructureServices
     public static IServiceCollection AddInfrastructure(
         this IServiceCollection services, IConfiguration configuration)
     {
-        services.AddScoped<IPersistenceMigrator, AlvoLor.Infrastructure.Impl.PersistenceMigrator>();
+        services.AddScoped<IPersistenceMigrator, PersistenceMigrator>();
         // DB
         services.AddDbContext<LemmyDbContext>((sp, options) =>
         {

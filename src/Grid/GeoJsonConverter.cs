@@ -151,7 +151,7 @@ namespace Grid
 
             // Four worker threads are fixed here; the result is one merged geometry, not one per
             // input.
-            var geometry = ConvertToSquares(geometries.Cast<Geometry>().ToList(), 4, squareSize, bufferSize);
+            var geometry = ConvertToSquares(geometries, 4, squareSize, bufferSize);
             return new List<Geometry>{geometry};
         }
 
@@ -172,8 +172,7 @@ namespace Grid
             var internalFeature = JsonConvert.DeserializeObject<FeatureInternal>(geoJsonFeature);
             var jsonString = JsonConvert.SerializeObject(internalFeature, Formatting.Indented);
             var reader = new GeoJsonReader();
-            var features = reader.Read<Feature>(jsonString);
-            return features;
+            return reader.Read<Feature>(jsonString);
         }
 
         /// <summary>
@@ -195,8 +194,7 @@ namespace Grid
             // normalized the same way as in ConvertToFeature.
             var jsonString = JsonConvert.SerializeObject(featureCollection, Formatting.None);
             var reader = new GeoJsonReader();
-            var features = reader.Read<FeatureCollection>(jsonString);
-            return features;
+            return reader.Read<FeatureCollection>(jsonString);
         }
 
         public static FeatureCollection ConvertToFeatureCollection(string geoJsonFeatureCollection, bool toSquares,
@@ -209,12 +207,11 @@ namespace Grid
 
             // All feature attributes are dropped; the returned collection holds a single feature
             // with an empty attribute table.
-            var geometry = ConvertToSquares(featureCollection.Select(x => x.Geometry).ToList().ToList(), 4, squareSize,
+            var geometry = ConvertToSquares(featureCollection.Select(x => x.Geometry).ToList(), 4, squareSize,
                 bufferSize);
 
             var collection = new FeatureCollection();
-            foreach(var z in new List<Geometry> { geometry })
-                collection.Add(CreateFeature(z));
+            collection.Add(CreateFeature(geometry));
 
             return collection;
         }
@@ -245,12 +242,11 @@ namespace Grid
             // exception and not a worker thread, where it would end the process.
             if (squareSize < 10) throw new ArgumentOutOfRangeException("squareSize", "The squaresize cannot be below 10m!");
 
-            var allGeometries = geometries.Cast<Geometry>().ToList();
             DateTime start = DateTime.Now;
             var strTree = new STRtree<Geometry>();
             var fullArea = new Envelope();
             int numGeometries = 0;
-            foreach (var geometry in allGeometries)
+            foreach (var geometry in geometries)
             {
                 var buffered = geometry;
                 if (bufferSize > 0)
@@ -434,8 +430,7 @@ namespace Grid
 
         private static Geometry CreateUnion(IEnumerable<Geometry> simplifiedGeometries)
         {
-            var result = CascadedPolygonUnion.Union(simplifiedGeometries.ToArray());
-            return result;
+            return CascadedPolygonUnion.Union(simplifiedGeometries.ToArray());
         }
     }
 }

@@ -20,10 +20,7 @@ namespace Grid
         /// </summary>
         public static List<Polygon> FromGridToIPolygon(List<string[]> blockArray)
         {
-            var geometries = FromGridToIGeometry(blockArray);
-            var polygons = geometries.Cast<Polygon>().ToList();
-            return polygons;
-
+            return FromGridToIGeometry(blockArray).Cast<Polygon>().ToList();
         }
 
         /// <summary>

@@ -256,7 +256,7 @@ namespace AlvoLor.Application.Handlers
             }
 
             this.logger.LogDebug($"Found {processingCases.Count} cases to handle.");
-            return processingCases.Count == 0 ? new List<ProcessingCase>() : processingCases;
+            return processingCases;
         }
 
         private readonly ILogger<AnswerCasesHandler> logger;

@@ -372,8 +372,7 @@ namespace AlvoLor.Application.Handlers
             logger.LogInformation("Saving to staging area " + stageArea.Name);
             // FilePath is replaced with the file's new location in the staging folder, so later
             // rejection moves the file from there.
-            var stagePath = gisFilesManagement.MoveToStagingFolder(_lamSettings.GisFolder, stageArea.FilePath);
-            stageArea.FilePath = stagePath;
+            stageArea.FilePath = gisFilesManagement.MoveToStagingFolder(_lamSettings.GisFolder, stageArea.FilePath);
 
             await stagingAreaRepository.AddAsync(stageArea, cancellationToken);
         }

@@ -1,5 +1,6 @@
 using AlvoLor.Application.Configurations;
 using AlvoLor.Domain.Entities;
+using AlvoLor.Application.Interfaces;
 using AlvoLor.Application.Interfaces.EllaClients;
 using AlvoLor.Application.Interfaces.Persistence;
 using AlvoLor.Application.Interfaces.Services;
@@ -11,7 +12,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
-using IGeoPackageHandler = AlvoLor.Application.Interfaces.IGeoPackageHandler;
 
 namespace AlvoLor.Application.Services;
 

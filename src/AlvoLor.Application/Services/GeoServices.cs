@@ -30,8 +30,7 @@ public class GeoServices(IOptions<LamSettings> lamSettings, IGeoTransformer geoT
         // The source system is always 3006; the target comes from settings.
         var fromCoordinateSystem = LamCoordinateSystem.SWEREF99TM;
         var toCoordinateSystem = new LamCoordinateSystem(lamSettings.Value.CoordinateSystem);
-        var geometry = geoTransformer.ConvertFeatureToCoordinateSystem(feature, fromCoordinateSystem, toCoordinateSystem);
-        return geometry;
+        return geoTransformer.ConvertFeatureToCoordinateSystem(feature, fromCoordinateSystem, toCoordinateSystem);
     }
 
     ///<inheritdoc/>

@@ -11,8 +11,8 @@ public static class FileHelpers
 		var path = Path.Combine(folderPath, "le-test");
 		try
 		{
-			Directory.CreateDirectory(Path.Combine(path));
-			Directory.Delete(Path.Combine(path));
+			Directory.CreateDirectory(path);
+			Directory.Delete(path);
 
 			return true;
 		}

@@ -50,7 +50,7 @@ public abstract class SolveRexBaseClient<TClient>
 
     protected ILogger Logger { get; }
 
-    protected async Task<HttpClient> GetClient(string name, CancellationToken cancellation = default!)
+    protected async Task<HttpClient> GetClient(string name, CancellationToken cancellation = default)
     {
         await GetToken(cancellation);
         var client = _httpClientFactory.CreateClient(name);
@@ -64,7 +64,7 @@ public abstract class SolveRexBaseClient<TClient>
     /// Both the token and the organization id are needed before any organization-scoped URL can be
     /// built.
     /// </summary>
-    protected async Task VerifyLkIdentity(CancellationToken cancellation = default!)
+    protected async Task VerifyLkIdentity(CancellationToken cancellation = default)
     {
         await GetToken(cancellation);
         await GetOrganizationId(cancellation);
@@ -130,7 +130,7 @@ public abstract class SolveRexBaseClient<TClient>
     protected async Task<TResult> SendAsync<TResult>(
         HttpClient client,
         HttpRequestMessage request,
-        CancellationToken cancellation = default!)
+        CancellationToken cancellation = default)
     {
         try
         {

@@ -62,8 +62,7 @@ public class CoordinateSystemRepository
 
         if (coordinateSystemOptions.Value.CoordinateSystemDefinitionsFilePath != null)
         {
-            var x = File.ReadAllLines(coordinateSystemOptions.Value.CoordinateSystemDefinitionsFilePath);
-            coordinateSystemDefinitions.AddRange(x);
+            coordinateSystemDefinitions.AddRange(File.ReadAllLines(coordinateSystemOptions.Value.CoordinateSystemDefinitionsFilePath));
         }
 
         foreach (var coordinateSystemDefinition in coordinateSystemDefinitions)

@@ -19,7 +19,7 @@ public class HostTests
             all["Jobs"] = new JsonObject { ["FetchCasesCron"] = "every minute" };
             all["CaseHandling"]!["CaseStartDate"] = "";
         });
-        var start = new ProcessStartInfo("dotnet", [typeof(ScheduledJobException).Assembly.Location, "--settings", settings, "--validate=settings"])
+        var start = new ProcessStartInfo("dotnet", [typeof(ScheduledJobExceptionHandler).Assembly.Location, "--settings", settings, "--validate=settings"])
         {
             WorkingDirectory = root,
             RedirectStandardOutput = true,

@@ -18,10 +18,10 @@ namespace AlvoLor.Tests;
 /// </summary>
 public sealed class LamService : IAsyncDisposable
 {
-    private readonly WebApplicationFactory<ScheduledJobException> _factory;
+    private readonly WebApplicationFactory<ScheduledJobExceptionHandler> _factory;
     private readonly WebApplication _lkApi;
 
-    private LamService(string root, WebApplication lkApi, WebApplicationFactory<ScheduledJobException> factory)
+    private LamService(string root, WebApplication lkApi, WebApplicationFactory<ScheduledJobExceptionHandler> factory)
     {
         Root = root;
         _lkApi = lkApi;
@@ -50,7 +50,7 @@ public sealed class LamService : IAsyncDisposable
 
         Directory.CreateDirectory(Path.Combine(root, "gis-data"));
         var settings = WriteSettings(root, lkApi.Urls.First() + "/", changeSettings);
-        var factory = new WebApplicationFactory<ScheduledJobException>()
+        var factory = new WebApplicationFactory<ScheduledJobExceptionHandler>()
             .WithWebHostBuilder(host =>
             {
                 host.UseSetting("settings", settings);

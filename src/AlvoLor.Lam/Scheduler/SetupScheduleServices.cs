@@ -10,7 +10,7 @@ public static class SetupScheduleServices
     {
         services.AddTickerQ(options =>
         {
-            options.SetExceptionHandler<ScheduledJobException>();
+            options.SetExceptionHandler<ScheduledJobExceptionHandler>();
             
             options.ConfigureScheduler(schedulerOptions =>
             {

@@ -31,7 +31,7 @@ public class SystemCleanJob
         _logger.LogInformation("{Job} started", nameof(SystemCleanJob));
 
         // If the handler throws, no end line is logged; the exception goes to the configured
-        // ScheduledJobException handler.
+        // ScheduledJobExceptionHandler.
         var watch = Stopwatch.StartNew();
         var totalDeletedFiles = await _systemCleanFilesHandler.Handle(cancellationToken);
         

@@ -5,7 +5,7 @@ namespace AlvoLor.Lam.Scheduler;
 /// <summary>
 /// Logs an exception that a scheduled job let through, with the job's name.
 /// </summary>
-public class ScheduledJobException(ILogger<ScheduledJobException> logger) : ITickerExceptionHandler
+public class ScheduledJobExceptionHandler(ILogger<ScheduledJobExceptionHandler> logger) : ITickerExceptionHandler
 {
     public Task HandleExceptionAsync(Exception exception, string functionName)
     {
